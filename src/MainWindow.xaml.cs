@@ -12,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using DatabaseNoteTaker.Panels;
 using DatabaseNoteTaker.Progress;
-using DatabaseNoteTaker.Browser;
 using MarkdownSharp;
 
 
@@ -54,7 +53,7 @@ namespace DatabaseNoteTaker {
 				MessageBox.Show("Session already set - Mutliple MainWindows opened");
 			else {
 				Session = new UserSession();
-				Session.Settings = new UserSettings(loadSettingsFromDisk: true);
+				Session.Settings = new UserSettings(loadSavedSettings: true);
 			}
 
 			// Always points to the most recently built window, even when a session already

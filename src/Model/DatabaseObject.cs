@@ -57,7 +57,7 @@ namespace DatabaseNoteTaker.Model
         /// </summary>
         /// <param name="writer"></param>
         /// <param name="sortAttributesForUI">Sort attributes for UI rather than for consistent diffs with subversion. Attributes are sorted first by ordinal and then by name rather than by just the name</param>
-        internal void WriteXml(XmlWriter writer, bool headerOnly, bool sortAttributesForUI, MarkdownSharp.Markdown md)
+        internal void WriteXml(XmlWriter writer, bool headerOnly = false, bool sortAttributesForUI = false, MarkdownSharp.Markdown md = null)
         {
             writer.WriteStartElement("Object");
             writer.WriteAttributeString("Name", Name);

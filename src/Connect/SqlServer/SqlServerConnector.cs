@@ -5,8 +5,6 @@ using DatabaseNoteTaker.Misc;
 using DatabaseNoteTaker.Model;
 using System.Data;
 using System.Windows;
-using Member = DatabaseNoteTaker.Model.Member;
-using DatabaseNoteTaker.EditorWorking;
 using System.Data.SqlClient;
 using System.Text;
 using System.Data.SqlTypes;
