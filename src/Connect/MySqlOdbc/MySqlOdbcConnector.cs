@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Threading;
 using DatabaseNoteTaker.Dialogs;
@@ -288,8 +289,9 @@ SHOW COLUMNS IN `" + objectName.Replace("`", "``") + @"`
 
 
 		/// <summary>
-		/// Parameters are parsed from param_list in mysql.proc, splitting on commas and dropping
-		/// blank pieces. An unknown name or an empty list yields an empty result.
+		/// Parameters are parsed from param_list in mysql.proc, splitting on commas outside
+		/// parentheses and dropping blank pieces. An unknown name or an empty list yields an empty
+		/// result.
 		/// </summary>
 		private AttributeValuesList GetProcedureOrFunctionParameters(string objectName)
 		{
@@ -300,20 +302,26 @@ SHOW COLUMNS IN `" + objectName.Replace("`", "``") + @"`
 				{
 				conn.Open();
 
+				// ODBC binds values only to ? markers, so the name goes into the session variable
+				// that the query below reads.
+				OdbcCommand setName = conn.CreateCommand();
+				setName.CommandText = "SET @objectName = ?;";
+				setName.Parameters.AddWithValue("@objectName", objectName);
+				setName.ExecuteNonQuery();
+
 				OdbcCommand qry = conn.CreateCommand();
 				qry.CommandText =
 @"
 SELECT param_list,returns,body FROM mysql.proc WHERE db=DATABASE() AND name=@objectName;
 ";
-				qry.Parameters.AddWithValue("@objectName", objectName);
 				using (OdbcDataReader reader = qry.ExecuteReader())
 					{
 					if (reader.Read())
 						{
 						string parameters = reader.GetString(reader.GetOrdinal("param_list"));
-						// A comma inside a type such as DECIMAL(10,2) also splits here, giving
-						// extra fragments.
-						arguments = parameters.Split(new char[]{','}).Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
+						// A comma inside parentheses, as in DECIMAL(10,2), belongs to the type and
+						// does not split.
+						arguments = Regex.Split(parameters, @",(?![^(]*\))").Select(x => x.Trim()).Where(x => x.Length > 0).ToList();
 						}
 					reader.Close();
 					}
@@ -326,16 +334,17 @@ SELECT param_list,returns,body FROM mysql.proc WHERE db=DATABASE() AND name=@obj
 				foreach (string arg in arguments)
 					{
 					++sortCount;
-					// Name is the text before the first space and type is everything after it. For
-					// "OUT arg1 VARCHAR(64)" that gives name "OUT" and type "arg1 VARCHAR(64)".
-					int ix_first_space = arg.IndexOf(" ");
+					// A leading IN, OUT or INOUT is the direction. After it, name is the text before
+					// the first space and type is everything after it, so "OUT arg1 VARCHAR(64)"
+					// gives name "arg1" and type "VARCHAR(64)".
+					string param = Regex.Replace(arg, @"^(IN|OUT|INOUT)\s+", "", RegexOptions.IgnoreCase);
+					int ix_first_space = param.IndexOf(" ");
+					string name = param.Substring(0, ix_first_space);
 
-					// Every parameter is added under objectName, so the second Add with the same
-					// key throws ArgumentException when there is more than one parameter.
-					attributes.Add(objectName, new AttributeValues());
-					attributes[objectName].Add("name", arg.Substring(0, ix_first_space));
-					attributes[objectName].Add("sortOrder", sortCount.ToString());
-					attributes[objectName].Add("type", arg.Substring(ix_first_space + 1));
+					attributes.Add(name, new AttributeValues());
+					attributes[name].Add("name", name);
+					attributes[name].Add("sortOrder", sortCount.ToString());
+					attributes[name].Add("type", param.Substring(ix_first_space + 1));
 					}
 				}
 

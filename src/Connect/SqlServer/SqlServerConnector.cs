@@ -60,10 +60,10 @@ namespace DatabaseNoteTaker.Connect.SqlServer {
                     throw new System.Exception(string.Format(@"Sql server connection requires {0}", ConnectorPropertiesKeys.UserKey));
                 }
                 if (!properties.ContainsKey(ConnectorPropertiesKeys.PasswordKey) || properties[ConnectorPropertiesKeys.PasswordKey].Length == 0) {
-                    // BeginInvoke only queues the prompt and returns at once, so the lines below
-                    // read the password before the dialog has run; a missing key makes that read
-                    // throw KeyNotFoundException.
-                    System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Send,
+                    // Invoke blocks until the prompt has run on the UI thread, so the lines below
+                    // read the password typed; if it was cancelled and no key exists, that read
+                    // throws KeyNotFoundException.
+                    System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Send,
                         new System.Action(() => {
                             PasswordDialog pwd = new PasswordDialog();
                             // Indexes DatabaseKey directly, so the prompt throws if no database
