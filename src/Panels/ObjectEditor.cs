@@ -300,6 +300,8 @@ namespace DatabaseNoteTaker.Panels
 							{
 							if (obj.GroupType == GroupType.Table)
 								wereChanges |= DatabaseModel.UpdateDatabaseObjectAttributes((string objName) => { return MainWindow.Session.Project.Connector.GetTableAttributes(objName); }, obj);
+							else if (obj.GroupType == GroupType.View)
+								wereChanges |= DatabaseModel.UpdateDatabaseObjectAttributes((string objName) => { return MainWindow.Session.Project.Connector.GetViewAttributes(objName); }, obj);
 							else if (obj.GroupType == GroupType.StoredProcedure)
 								wereChanges |= DatabaseModel.UpdateDatabaseObjectAttributes((string objName) => { return MainWindow.Session.Project.Connector.GetStoredProcedureAttributes(objName); }, obj);
 							else if (obj.GroupType == GroupType.Function)
