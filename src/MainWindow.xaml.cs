@@ -572,9 +572,9 @@ namespace DatabaseNoteTaker {
 				String xslFilePath;
 
 				if(Session.Project.publishXSLPath == String.Empty) {
-					// The default stylesheet is looked up in the current working directory, which
-					// is not always the executable's folder.
-					xslFilePath = System.Environment.CurrentDirectory + "\\publishTemplate.xsl";
+					// The default stylesheet ships beside the executable, whatever the current
+					// working directory is.
+					xslFilePath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "publishTemplate.xsl");
 				} else {
 					xslFilePath = Session.Project.publishXSLPath;
 				}
