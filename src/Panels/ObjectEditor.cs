@@ -326,6 +326,8 @@ namespace DatabaseNoteTaker.Panels
 										startEditing(obj);
 										}));
 						});
+			if (wereChanges)
+				MainWindow.Session.Project.HasChanges = true;
 		}
 
 
