@@ -73,10 +73,12 @@ namespace DatabaseNoteTaker.Connect.MySqlOdbc
                                                            () =>
                                                                {
                                                                    PasswordDialog dlg = new PasswordDialog();
+                                                                   // With no database entry the prompt names the server.
                                                                    dlg.theInfo.Content = "Password required for '" +
                                                                                          properties[
-                                                                                             ConnectorPropertiesKeys.
-                                                                                                 DatabaseKey] + "'";
+                                                                                             properties.ContainsKey(ConnectorPropertiesKeys.DatabaseKey) ?
+                                                                                             ConnectorPropertiesKeys.DatabaseKey :
+                                                                                             ConnectorPropertiesKeys.ServerKey] + "'";
                                                                    if (dlg.ShowDialog() == true)
                                                                    {
                                                                        // Writing into the caller's dictionary keeps the
@@ -87,8 +89,9 @@ namespace DatabaseNoteTaker.Connect.MySqlOdbc
                                                                    }
                                                                }));
 			}
-			// If the dialog was cancelled and no password key ever existed, this lookup throws
-			// KeyNotFoundException.
+			// A cancelled dialog with no password key ever set fails here with a plain message.
+			if (!properties.ContainsKey(ConnectorPropertiesKeys.PasswordKey))
+				throw new Exception(String.Format("My Sql connection requires {0}", ConnectorPropertiesKeys.PasswordKey));
 			sb.AppendFormat("User={0}; ", properties[ConnectorPropertiesKeys.UserKey]);
 	        	sb.AppendFormat("Password={0}; ", properties[ConnectorPropertiesKeys.PasswordKey]);
 	        	sb.AppendFormat("Option=3;");
@@ -335,16 +338,17 @@ SELECT param_list,returns,body FROM mysql.proc WHERE db=DATABASE() AND name=@obj
 					{
 					++sortCount;
 					// A leading IN, OUT or INOUT is the direction. After it, name is the text before
-					// the first space and type is everything after it, so "OUT arg1 VARCHAR(64)"
-					// gives name "arg1" and type "VARCHAR(64)".
+					// the first white space and type is everything after it, so "OUT arg1 VARCHAR(64)"
+					// gives name "arg1" and type "VARCHAR(64)"; a piece with no white space is a
+					// name with an empty type.
 					string param = Regex.Replace(arg, @"^(IN|OUT|INOUT)\s+", "", RegexOptions.IgnoreCase);
-					int ix_first_space = param.IndexOf(" ");
-					string name = param.Substring(0, ix_first_space);
+					Match nameAndType = Regex.Match(param, @"^(\S+)\s*(.*)$", RegexOptions.Singleline);
+					string name = nameAndType.Groups[1].Value;
 
 					attributes.Add(name, new AttributeValues());
 					attributes[name].Add("name", name);
 					attributes[name].Add("sortOrder", sortCount.ToString());
-					attributes[name].Add("type", param.Substring(ix_first_space + 1));
+					attributes[name].Add("type", nameAndType.Groups[2].Value);
 					}
 				}
 

@@ -61,15 +61,13 @@ namespace DatabaseNoteTaker.Connect.SqlServer {
                 }
                 if (!properties.ContainsKey(ConnectorPropertiesKeys.PasswordKey) || properties[ConnectorPropertiesKeys.PasswordKey].Length == 0) {
                     // Invoke blocks until the prompt has run on the UI thread, so the lines below
-                    // read the password typed; if it was cancelled and no key exists, that read
-                    // throws KeyNotFoundException.
+                    // read the password typed.
                     System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Send,
                         new System.Action(() => {
                             PasswordDialog pwd = new PasswordDialog();
-                            // Indexes DatabaseKey directly, so the prompt throws if no database
-                            // name was set, even though the connection string treats it as
-                            // optional.
-                            pwd.theInfo.Content = @"Password required for '" + properties[ConnectorPropertiesKeys.DatabaseKey] + @"'";
+                            // The database name is optional, so without one the prompt names
+                            // the server.
+                            pwd.theInfo.Content = @"Password required for '" + properties[properties.ContainsKey(ConnectorPropertiesKeys.DatabaseKey) ? ConnectorPropertiesKeys.DatabaseKey : ConnectorPropertiesKeys.ServerKey] + @"'";
                             bool? result = pwd.ShowDialog();
                             if (result == true && result.HasValue) {
                                 // Writes into the caller's dictionary, which is the connector's
@@ -78,6 +76,10 @@ namespace DatabaseNoteTaker.Connect.SqlServer {
                                 properties[ConnectorPropertiesKeys.PasswordKey] = pwd.thePassword.Password;
                             }
                         }));
+                    // Cancelled with no password key ever set.
+                    if (!properties.ContainsKey(ConnectorPropertiesKeys.PasswordKey)) {
+                        throw new System.Exception(string.Format(@"Sql server connection requires {0}", ConnectorPropertiesKeys.PasswordKey));
+                    }
                 }
 
                 // Values are put into the string unescaped, so a semicolon in the user name or
