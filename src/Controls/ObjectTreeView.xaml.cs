@@ -113,14 +113,14 @@ namespace DatabaseNoteTaker.Controls {
                     var dbObj = dbmodel.Groups[type].Objects[objName];
                     var show = false;
 
-                    // Live objects follow ShowNonRemoved. Deleted ones show under ShowRemoved only
-                    // if not excluded; otherwise under ShowExcluded only if excluded.
+                    // Live objects follow ShowNonRemoved. Deleted ones follow ShowExcluded if
+                    // excluded, and ShowRemoved if not.
                     if (!dbObj.Deleted) {
                         show = filter.ShowNonRemoved;
-                    } else if (filter.ShowRemoved) {
-                        show = dbmodel.ExcludedObjects.Where(x => x.GroupType == dbObj.GroupType && x.Name == dbObj.Name).Count() == 0;
-                    } else if (filter.ShowExcluded) {
-                        show = dbmodel.ExcludedObjects.Where(x => x.GroupType == dbObj.GroupType && x.Name == dbObj.Name).Count() > 0;
+                    } else if (dbmodel.ExcludedObjects.Where(x => x.GroupType == dbObj.GroupType && x.Name == dbObj.Name).Count() == 0) {
+                        show = filter.ShowRemoved;
+                    } else {
+                        show = filter.ShowExcluded;
                     }
 
                     double? completeness = dbObj.Completeness();
