@@ -45,9 +45,10 @@ namespace DatabaseNoteTaker.Misc
 			}
 			catch (Exception e)
 			{
-				// A failed write is only reported, so the timestamp, hash and HasChanges below are
-				// still updated and the project is treated as saved.
+				// A failed write is reported and the project stays unsaved: the timestamp, hash and
+				// HasChanges below are left as they were.
 				System.Windows.MessageBox.Show("Problem saving (file might be corrupted): " + e.Message);
+				return;
 			}
 			LastModifiedTimeUtc = System.IO.File.GetLastWriteTimeUtc(Filename);
 			LastModifiedFileHash = Utils.GenerateMD5ofFile(Filename);
@@ -59,21 +60,27 @@ namespace DatabaseNoteTaker.Misc
 			// FileMode.Create truncates an existing project, so a failure partway leaves a partial
 			// file.
 			System.IO.FileStream file = System.IO.File.Open(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-			System.Xml.XmlWriter writer = CreateXmlWriterFromStream(file);
-			writer.WriteStartDocument(true);
-			writer.WriteStartElement("DatabaseNoteTakerProject");
+			try
+			{
+				System.Xml.XmlWriter writer = CreateXmlWriterFromStream(file);
+				writer.WriteStartDocument(true);
+				writer.WriteStartElement("DatabaseNoteTakerProject");
 
-			// Load reads Project settings before Connection and Model, and
-			// saveConnectionSettingsSeparately and saveOneFilePerObject decide how those two are
-			// read.
-			WriteProjectXmlNode(writer);
-			WriteConnectionXmlNode(writer);
-			WriteModelXmlNode(writer);
+				// Load reads Project settings before Connection and Model, and
+				// saveConnectionSettingsSeparately and saveOneFilePerObject decide how those two are
+				// read.
+				WriteProjectXmlNode(writer);
+				WriteConnectionXmlNode(writer);
+				WriteModelXmlNode(writer);
 
-			writer.WriteEndElement();
-			writer.WriteEndDocument();
-			writer.Close();
-			file.Close();
+				writer.WriteEndElement();
+				writer.WriteEndDocument();
+				writer.Close();
+			}
+			finally
+			{
+				file.Close();
+			}
 		}
 
 		/// <summary>
@@ -83,46 +90,52 @@ namespace DatabaseNoteTaker.Misc
 		public void PublishXmlFileOfModelOnly(string fileName, MarkdownSharp.Markdown md)
 		{
 			System.IO.FileStream file = System.IO.File.Open(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-			System.Xml.XmlWriter writer = CreateXmlWriterFromStream(file);
-			writer.WriteStartDocument(true);
-			writer.WriteStartElement("Model");
-			writer.WriteAttributeString("Name", Model.Name);
-			if (Model.Comment.HasValue)
+			try
 			{
-				writer.WriteStartElement("Comment");
-				if (md == null)
+				System.Xml.XmlWriter writer = CreateXmlWriterFromStream(file);
+				writer.WriteStartDocument(true);
+				writer.WriteStartElement("Model");
+				writer.WriteAttributeString("Name", Model.Name);
+				if (Model.Comment.HasValue)
 				{
-					writer.WriteString(Model.Comment.Text);
-				}
-				else
-				{
-					writer.WriteString(md.Transform(Model.Comment.Text));
-				}
-				writer.WriteEndElement();
-			}
-
-			foreach (DatabaseNoteTaker.Model.GroupType type in Model.Groups.Keys)
-			{
-				if (Model.Groups[type].Objects.Count > 0)
-				{
-					writer.WriteStartElement("Group");
-					writer.WriteAttributeString("Type", type.ToString());
-					foreach (string name in Model.Groups[type].Objects.Keys)
+					writer.WriteStartElement("Comment");
+					if (md == null)
 					{
-						// Deleted objects are left out of the published file, though
-						// WriteModelXmlNode still saves them in the project.
-						if (Model.Groups[type].Objects[name].Deleted == false)
-						{
-							Model.Groups[type].Objects[name].WriteXml(writer, false, true, md);
-						}
+						writer.WriteString(Model.Comment.Text);
+					}
+					else
+					{
+						writer.WriteString(md.Transform(Model.Comment.Text));
 					}
 					writer.WriteEndElement();
 				}
+
+				foreach (DatabaseNoteTaker.Model.GroupType type in Model.Groups.Keys)
+				{
+					if (Model.Groups[type].Objects.Count > 0)
+					{
+						writer.WriteStartElement("Group");
+						writer.WriteAttributeString("Type", type.ToString());
+						foreach (string name in Model.Groups[type].Objects.Keys)
+						{
+							// Deleted objects are left out of the published file, though
+							// WriteModelXmlNode still saves them in the project.
+							if (Model.Groups[type].Objects[name].Deleted == false)
+							{
+								Model.Groups[type].Objects[name].WriteXml(writer, false, true, md);
+							}
+						}
+						writer.WriteEndElement();
+					}
+				}
+				writer.WriteEndElement();
+				writer.WriteEndDocument();
+				writer.Close();
 			}
-			writer.WriteEndElement();
-			writer.WriteEndDocument();
-			writer.Close();
-			file.Close();
+			finally
+			{
+				file.Close();
+			}
 		}
 
 		private void WriteProjectXmlNode(System.Xml.XmlWriter projectWriter)
@@ -175,58 +188,67 @@ namespace DatabaseNoteTaker.Misc
 			// project file gets none; Load relies on that absence to look for the separate file.
 			System.Xml.XmlWriter connectionWriter = null;
 			System.IO.FileStream file = null;
-			if (saveConnectionSettingsSeparately)
+			try
 			{
-				file = System.IO.File.Open(ProjectUserSettingsFilename(Filename), System.IO.FileMode.Create, System.IO.FileAccess.Write);
-				connectionWriter = CreateXmlWriterFromStream(file);
-
-				connectionWriter.WriteStartDocument(true);
-				connectionWriter.WriteComment("This file is separate to allow each developer to have their own database connection properties which can be excluded from source control");
-				connectionWriter.WriteStartElement("DatabaseNoteTakerProject");
-			}
-			else
-			{
-				connectionWriter = projectWriter;
-			}
-
-			connectionWriter.WriteStartElement("Connection");
-			if (Connector != null)
-			{
-				connectionWriter.WriteAttributeString("Type", Connector.ConnectorTypeName);
-				SortedDictionary<string, string> props = Connector.GetProperties();
-
-				foreach (string propertyKey in props.Keys)
+				if (saveConnectionSettingsSeparately)
 				{
-					connectionWriter.WriteStartElement(propertyKey);
-					bool shouldWrite = true;
-					// The password element is still written, just empty, when StorePassword is
-					// "false" (case-insensitive), so the key remains present on reload.
-					if (propertyKey == DatabaseNoteTaker.Connect.ConnectorPropertiesKeys.PasswordKey)
-					{
-						if (props.ContainsKey(DatabaseNoteTaker.Connect.ConnectorPropertiesKeys.StorePassword) &&
-							string.Compare(props[DatabaseNoteTaker.Connect.ConnectorPropertiesKeys.StorePassword], "false", true) == 0)
-						{
-							// dont serialise password if its turned off
-							shouldWrite = false;
-						}
-					}
-					if (shouldWrite)
-					{
-						connectionWriter.WriteString(props[propertyKey]);
-					}
-					connectionWriter.WriteEndElement();
-				}
-			}
-			connectionWriter.WriteEndElement();
+					file = System.IO.File.Open(ProjectUserSettingsFilename(Filename), System.IO.FileMode.Create, System.IO.FileAccess.Write);
+					connectionWriter = CreateXmlWriterFromStream(file);
 
-			if (saveConnectionSettingsSeparately)
-			{
-				// Closes the root DatabaseNoteTakerProject element of the separate file.
+					connectionWriter.WriteStartDocument(true);
+					connectionWriter.WriteComment("This file is separate to allow each developer to have their own database connection properties which can be excluded from source control");
+					connectionWriter.WriteStartElement("DatabaseNoteTakerProject");
+				}
+				else
+				{
+					connectionWriter = projectWriter;
+				}
+
+				connectionWriter.WriteStartElement("Connection");
+				if (Connector != null)
+				{
+					connectionWriter.WriteAttributeString("Type", Connector.ConnectorTypeName);
+					SortedDictionary<string, string> props = Connector.GetProperties();
+
+					foreach (string propertyKey in props.Keys)
+					{
+						connectionWriter.WriteStartElement(propertyKey);
+						bool shouldWrite = true;
+						// The password element is still written, just empty, when StorePassword is
+						// "false" (case-insensitive), so the key remains present on reload.
+						if (propertyKey == DatabaseNoteTaker.Connect.ConnectorPropertiesKeys.PasswordKey)
+						{
+							if (props.ContainsKey(DatabaseNoteTaker.Connect.ConnectorPropertiesKeys.StorePassword) &&
+								string.Compare(props[DatabaseNoteTaker.Connect.ConnectorPropertiesKeys.StorePassword], "false", true) == 0)
+							{
+								// dont serialise password if its turned off
+								shouldWrite = false;
+							}
+						}
+						if (shouldWrite)
+						{
+							connectionWriter.WriteString(props[propertyKey]);
+						}
+						connectionWriter.WriteEndElement();
+					}
+				}
 				connectionWriter.WriteEndElement();
 
-				connectionWriter.WriteEndDocument();
-				connectionWriter.Close();
-				file.Close();
+				if (saveConnectionSettingsSeparately)
+				{
+					// Closes the root DatabaseNoteTakerProject element of the separate file.
+					connectionWriter.WriteEndElement();
+
+					connectionWriter.WriteEndDocument();
+					connectionWriter.Close();
+				}
+			}
+			finally
+			{
+				if (file != null)
+				{
+					file.Close();
+				}
 			}
 		}
 
@@ -283,12 +305,18 @@ namespace DatabaseNoteTaker.Misc
 
 							string objFileName = DetermineObjectFilename(type, name, Filename);
 							System.IO.FileStream objFile = System.IO.File.Open(objFileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-							System.Xml.XmlWriter objWriter = CreateXmlWriterFromStream(objFile);
-							objWriter.WriteStartDocument(true);
-							Model.Groups[type].Objects[name].WriteXml(objWriter);
-							objWriter.WriteEndDocument();
-							objWriter.Close();
-							objFile.Close();
+							try
+							{
+								System.Xml.XmlWriter objWriter = CreateXmlWriterFromStream(objFile);
+								objWriter.WriteStartDocument(true);
+								Model.Groups[type].Objects[name].WriteXml(objWriter);
+								objWriter.WriteEndDocument();
+								objWriter.Close();
+							}
+							finally
+							{
+								objFile.Close();
+							}
 						}
 						else
 						{
@@ -348,8 +376,14 @@ namespace DatabaseNoteTaker.Misc
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			// No resolver means external entities and DTDs are not fetched while loading.
 			doc.XmlResolver = null;
-			doc.Load(file);
-			file.Close();
+			try
+			{
+				doc.Load(file);
+			}
+			finally
+			{
+				file.Close();
+			}
 
 
 			if (doc.DocumentElement.Name != "DatabaseNoteTakerProject")
@@ -415,8 +449,14 @@ namespace DatabaseNoteTaker.Misc
 						System.IO.Stream separateFile = System.IO.File.Open(separateFileName, System.IO.FileMode.Open);
 						System.Xml.XmlDocument separateDoc = new System.Xml.XmlDocument();
 						separateDoc.XmlResolver = null;
-						separateDoc.Load(separateFile);
-						separateFile.Close();
+						try
+						{
+							separateDoc.Load(separateFile);
+						}
+						finally
+						{
+							separateFile.Close();
+						}
 
 						connectionNode = separateDoc.DocumentElement.SelectSingleNode("Connection");
 						if (connectionNode == null)
@@ -504,8 +544,14 @@ namespace DatabaseNoteTaker.Misc
 						System.IO.Stream objFile = System.IO.File.Open(objFileName, System.IO.FileMode.Open);
 						System.Xml.XmlDocument objDoc = new System.Xml.XmlDocument();
 						objDoc.XmlResolver = null;
-						objDoc.Load(objFile);
-						objFile.Close();
+						try
+						{
+							objDoc.Load(objFile);
+						}
+						finally
+						{
+							objFile.Close();
+						}
 
 						if (objDoc.DocumentElement.Name != "Object")
 						{
