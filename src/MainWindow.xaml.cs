@@ -597,11 +597,13 @@ namespace DatabaseNoteTaker {
 					// and then transformed into the publish path.
 					String tempFilename = System.IO.Path.GetTempFileName();
 
-					Session.Project.PublishXmlFileOfModelOnly(tempFilename, md);
+					try {
+						Session.Project.PublishXmlFileOfModelOnly(tempFilename, md);
 
-					xslt.Transform(tempFilename, Session.Project.publishPath);
-
-					System.IO.File.Delete(tempFilename);
+						xslt.Transform(tempFilename, Session.Project.publishPath);
+					} finally {
+						System.IO.File.Delete(tempFilename);
+					}
 
 					// The open-after-publish choice is stored only after the transform has
 					// succeeded.

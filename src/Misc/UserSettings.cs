@@ -37,8 +37,14 @@ namespace DatabaseNoteTaker.Misc
                 XmlDocument xml = new XmlDocument();
                 // With no resolver, external DTDs and entities are not fetched while parsing.
                 xml.XmlResolver = null;
-                xml.Load(xmlFile);
-                xmlFile.Close();
+                try
+                {
+                    xml.Load(xmlFile);
+                }
+                finally
+                {
+                    xmlFile.Close();
+                }
                 if (xml.DocumentElement == null) return;
                 // This throws into the catch below, so a wrong root leaves every default
                 // unchanged.
