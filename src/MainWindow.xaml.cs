@@ -502,7 +502,7 @@ namespace DatabaseNoteTaker {
 			}
 
 			DatabaseNoteTaker.Progress.ProgressDialog.Execute(
-				(Window)this,
+				this,
 				"Refreshing...",
 				new Action(() => {
 					try {
@@ -653,7 +653,7 @@ namespace DatabaseNoteTaker {
 			this.theObjectEditor.stopEditing();
 
 			DatabaseNoteTaker.Progress.ProgressDialog.Execute(
-				(Window)this,
+				this,
 				"Loading comments...",
 				new Action(() => {
 					Boolean commentsUpdated;

@@ -159,12 +159,12 @@ namespace DatabaseNoteTaker.Misc
 
 			projectWriter.WriteStartElement("Setting");
 			projectWriter.WriteAttributeString("key", "publishPath");
-			projectWriter.WriteAttributeString("value", publishPath.ToString());
+			projectWriter.WriteAttributeString("value", publishPath);
 			projectWriter.WriteEndElement();
 
 			projectWriter.WriteStartElement("Setting");
 			projectWriter.WriteAttributeString("key", "publishXSLPath");
-			projectWriter.WriteAttributeString("value", publishXSLPath.ToString());
+			projectWriter.WriteAttributeString("value", publishXSLPath);
 			projectWriter.WriteEndElement();
 
 			projectWriter.WriteStartElement("Setting");

@@ -125,44 +125,40 @@ namespace DatabaseNoteTaker.Model
                     Groups.Add(groupType, new DatabaseGroup(groupType));
                     hasChanges = true;
                 }
+                foreach (string objName in objectNames)
                 {
+                    DatabaseObject obj = null;
+
+                    if (Groups[groupType].Objects.ContainsKey(objName))
                     {
-                        foreach (string objName in objectNames)
+                        obj = Groups[groupType].Objects[objName];
+                        // Reviving a deleted object does not by itself set hasChanges;
+                        // only a new group, a new object or changed attributes do.
+                        if (obj.Deleted)
                         {
-                            DatabaseObject obj = null;
-
-                            if (Groups[groupType].Objects.ContainsKey(objName))
+                            // A deleted object that is listed in ExcludedObjects stays
+                            // deleted even when the database still returns it; only
+                            // objects not excluded are revived with a "Reloaded" entry.
+                            if (ExcludedObjects.Where(x => x.GroupType == obj.GroupType && x.Name == obj.Name).Count() == 0)
                             {
-                                obj = (DatabaseObject)Groups[groupType].Objects[objName];
-                                // Reviving a deleted object does not by itself set hasChanges;
-                                // only a new group, a new object or changed attributes do.
-                                if (obj.Deleted)
-                                {
-                                    // A deleted object that is listed in ExcludedObjects stays
-                                    // deleted even when the database still returns it; only
-                                    // objects not excluded are revived with a "Reloaded" entry.
-                                    if (ExcludedObjects.Where(x => x.GroupType == obj.GroupType && x.Name == obj.Name).Count() == 0)
-                                    {
-                                        obj.History.Add(new HistoryItem("Reloaded"));
-                                        obj.Deleted = false;
-                                    }
-                                }
-                            }
-                            else
-                            {
-                                obj = new DatabaseObject(groupType) { Name = objName };
-                                obj.History.Add(new HistoryItem("Loaded"));
-                                Groups[groupType].Objects.Add(objName, obj);
-                                hasChanges = true;
-                            }
-
-                            // Attributes are refreshed for every listed object, new or existing,
-                            // and a change reported by UpdateAttributes marks the model changed.
-                            if (getter != null)
-                            {
-                                hasChanges |= UpdateDatabaseObjectAttributes(getter, obj);
+                                obj.History.Add(new HistoryItem("Reloaded"));
+                                obj.Deleted = false;
                             }
                         }
+                    }
+                    else
+                    {
+                        obj = new DatabaseObject(groupType) { Name = objName };
+                        obj.History.Add(new HistoryItem("Loaded"));
+                        Groups[groupType].Objects.Add(objName, obj);
+                        hasChanges = true;
+                    }
+
+                    // Attributes are refreshed for every listed object, new or existing,
+                    // and a change reported by UpdateAttributes marks the model changed.
+                    if (getter != null)
+                    {
+                        hasChanges |= UpdateDatabaseObjectAttributes(getter, obj);
                     }
                 }
             }
