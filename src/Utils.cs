@@ -24,11 +24,11 @@ namespace DatabaseNoteTaker.Misc
         public static string LicenseValidationKey = @"LICENSE_VALIDATION_KEY_PLACEHOLDER";
 
         private static readonly char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
-        internal static string ReplaceInvalidFilenameChars(string obj)
+        internal static string ReplaceInvalidFilenameChars(string name)
         {
             // Each invalid filename character becomes '_' and the length is unchanged, e.g.
             // "dbo:Orders" gives "dbo_Orders" on Windows.
-            return new string(obj.Select(ch => invalidFileNameChars.Contains(ch) ? '_' : ch).ToArray());
+            return new string(name.Select(ch => invalidFileNameChars.Contains(ch) ? '_' : ch).ToArray());
         }
 
         public static string AppDataFolder

@@ -37,7 +37,7 @@ namespace DatabaseNoteTaker.Controls
             }
         }
 
-        private void textBox1_GotFocus(object sender, RoutedEventArgs e)
+        private void theText_GotFocus(object sender, RoutedEventArgs e)
         {
             this.Background = Brushes.White;
         }

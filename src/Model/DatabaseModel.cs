@@ -190,16 +190,16 @@ namespace DatabaseNoteTaker.Model
                 // "Order" also admits "CustomerOrders".
                 if (includeFilter.Count > 0)
                 {
-                    bool group_found = false;
+                    bool included = false;
                     foreach (string pat in includeFilter)
                     {
                         if (System.Text.RegularExpressions.Regex.Match(s, pat).Success == true)
                         {
-                            group_found = true;
+                            included = true;
                             break;
                         }
                     }
-                    if (!group_found)
+                    if (!included)
                         continue;
                 }
 

@@ -200,7 +200,7 @@ SHOW FULL TABLES WHERE table_type='" + table_type + @"';
 
 		private List<string> QueryProcedureOrFunction(string what)
 		{
-			List<string> tables = new List<string>();
+			List<string> routines = new List<string>();
 			using (OdbcConnection conn = CreateConnection)
 				{
 				conn.Open();
@@ -214,12 +214,12 @@ WHERE Db = DATABASE() AND Type = '" + what + @"'
 				using (OdbcDataReader reader = qry.ExecuteReader())
 					{
 					while (reader.Read())
-						tables.Add(reader[reader.GetOrdinal("Name")].ToString());
+						routines.Add(reader[reader.GetOrdinal("Name")].ToString());
 					reader.Close();
 					}
 				conn.Close();
 				}
-			return tables;
+			return routines;
 		}
 
 
